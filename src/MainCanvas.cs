@@ -1,3 +1,6 @@
+using CSBridge;
+using J2ME.Classes.com.nttdocomo.ui;
+
 internal partial class MainCanvas : Canvas
 {
     public DJFont m_fontM;
@@ -2943,7 +2946,7 @@ internal partial class MainCanvas : Canvas
 			break;
 		case 2:
 			TUWnd.put(this.m_iWndTitleBG);
-			TUWnd.mm(this.m_iWndTitleLogin, 4, new J_String(this.LoginID));
+			TUWnd.setString(this.m_iWndTitleLogin, 4, new J_String(this.LoginID));
 			this.toAsterString(ref a, this.LoginPass);
 			TUWnd.setString(this.m_iWndTitleLogin, 5, a);
 			TUWnd.put(this.m_iWndTitleLogin);

@@ -69,7 +69,7 @@ class TUGrph {
         // The text is drawn on one line when v is 0 or its estimated width (bytes * height / 2)
         // fits within v. Otherwise it wraps.
         if (v==0 || iNwidth*m_f.getHeight()/2<=v) {
-            m_g.mk(str,x,y);
+            m_g.drawString(str,x,y);
         } else {
             // Line capacity in half-width units, where one unit is half the font height. With
             // height 24 and v-x=120 that is 10 units per line.
