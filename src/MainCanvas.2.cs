@@ -867,7 +867,10 @@ internal partial class MainCanvas
             TUWnd2.endCmd(iWnd);
             this.m_bPointDia = this.m_bPointCmd = this.m_bStationDia = this.m_bStationCmd = 0;
         }
-        this.m_bRepaint = 1;
+        if (r != 0)
+        {
+            this.m_bRepaint = 1;
+        }
     }
 
     public void checkFunctionKey()
