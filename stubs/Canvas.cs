@@ -44,7 +44,11 @@ namespace J2ME.Classes.com.nttdocomo.ui
             box.Controls.Add(input);
             box.Controls.Add(ok);
             box.AcceptButton = ok;
-            if (box.ShowDialog(Display.m_form) != DialogResult.OK) return;
+            DialogResult answer = box.ShowDialog(Display.m_form);
+            box.Dispose();
+            // Under Mono the window does not take the keys back by itself.
+            Display.m_form.Focus();
+            if (answer != DialogResult.OK) return;
             sbyte[] bytes = new J_String(input.Text + "\0").getBytes();
             fixed (sbyte* p = bytes) processIMEEvent(p);
         }
