@@ -212,15 +212,19 @@ internal partial class MainCanvas
             if (r != 0)
             {
                 TUWnd2.endCmd(this.m_iWndTitleSonotaA);
-                this.m_iState = r == 1 ? 4 : 6;
-                if (r == 1)
-                {
-                    this.startYesNo();
-                }
-                if (r != 1 && r != 2)
-                {
-                    this.toState(2, this.m_iWndTitleMenu);
-                }
+            }
+            if (r == 1)
+            {
+                this.m_iState = 4;
+                this.startYesNo();
+            }
+            else if (r == 2)
+            {
+                this.m_iState = 6;
+            }
+            else if (r != 0)
+            {
+                this.toState(2, this.m_iWndTitleMenu);
             }
             break;
         case 4:

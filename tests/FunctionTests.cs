@@ -57,10 +57,7 @@ public class FunctionTests : Play
     public void SaveThenContinueGivesTheGameBack()
     {
         NewGame();
-        MoveTo(8, 9);
-        Menu(3, c.m_iWndCStation, 1);
-        Press(Select, 2);
-        Press(Cancel);
+        BuildStation(8, 9);
         c.TrainY[3] = 9;
         c.RND_get(5);
         long[] la = (long[])c.m_la.Clone();

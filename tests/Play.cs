@@ -77,6 +77,15 @@ public class Play
         while (c.m_swa[5] + c.m_swa[9] > x) Press(Left);
     }
 
+    /// <summary>Station, Build at (y, x), answered Yes; leaves the mode.</summary>
+    public void BuildStation(int y, int x)
+    {
+        MoveTo(y, x);
+        Menu(3, c.m_iWndCStation, 1);
+        Press(Select, 2);
+        Press(Cancel);
+    }
+
     /// <summary>What the text input gives back to the game, as the window does after OK.</summary>
     public unsafe void Type(string s)
     {

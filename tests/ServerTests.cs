@@ -62,10 +62,7 @@ public class ServerTests : Play
         Login("alice", "pw");
         Back();
         NewGame();
-        MoveTo(8, 9);
-        Menu(3, c.m_iWndCStation, 1);
-        Press(Select, 2);
-        Press(Cancel);
+        BuildStation(8, 9);
         Menu(5, c.m_iWndCFunc, 3);
         Assert.Equal("Saved", Text(c.m_iWndMsg, 0));
         Assert.False(File.Exists("save1.dat"));

@@ -43,10 +43,7 @@ public class StationTests : Play
     public void RemovingAStationFreesItsSlot()
     {
         NewGame();
-        MoveTo(8, 9);
-        Menu(3, c.m_iWndCStation, 1);
-        Press(Select, 2);
-        Press(Cancel);
+        BuildStation(8, 9);
         long funds = c.m_la[1];
         Menu(3, c.m_iWndCStation, 2);
         Press(Select);
@@ -61,10 +58,7 @@ public class StationTests : Play
     public void StationTimetableWritesStopsOverARange()
     {
         NewGame();
-        MoveTo(8, 9);
-        Menu(3, c.m_iWndCStation, 1);
-        Press(Select, 2);
-        Press(Cancel);
+        BuildStation(8, 9);
         c.StationPLM[0] = 12;
         Menu(3, c.m_iWndCStation, 3);
         Assert.Equal(1, c.m_bStationDia);
