@@ -272,18 +272,16 @@ internal partial class MainCanvas
             this.sendScore();
             break;
         case 8:
+            if (MainCanvas.m_sbaKey[4] == 1 || MainCanvas.m_sbaKey[5] == 1)
+            {
+                this.m_iState = 13;
+                this.m_bRepaint = 1;
+            }
+            break;
         case 13:
             if (MainCanvas.m_sbaKey[4] == 1 || MainCanvas.m_sbaKey[5] == 1)
             {
-                if (this.m_iState == 13)
-                {
-                    this.toState(2, this.m_iWndTitleMenu);
-                }
-                else
-                {
-                    this.m_iState = 13;
-                }
-                this.m_bRepaint = 1;
+                this.toState(2, this.m_iWndTitleMenu);
             }
             break;
         case 9:
@@ -344,8 +342,7 @@ internal partial class MainCanvas
     public void toState(int s, int iWnd)
     {
         this.m_iState = s;
-        TUWnd2.startCmd(iWnd);
-        this.m_bRepaint = 1;
+        this.openMenu(iWnd);
     }
 
     /// <summary>

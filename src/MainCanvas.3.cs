@@ -296,39 +296,24 @@ internal partial class MainCanvas
         J_String a = null;
         Calendar c = Calendar.getInstance();
         c.setTimeInMillis(this.m_la[0]);
-        this.getTimeString(ref a, this.m_la[0]);
+        this.getTimeString_main(ref a, c);
         TUWnd.setString(this.m_iWndDate, 0, a);
         TUWnd.setString(this.m_iWndTime, 0, new J_String("Day " + c.get(5) + " " + c.get(11).ToString("00") + ":" + c.get(12).ToString("00")));
-        for (int i = 0; i < 40; ++i)
-        {
-            if (c.get(5) != this.m_iBeforeDay)
-            {
-                this.TrainIncomeD[i] = 0;
-            }
-            if (c.get(2) != this.m_iBeforeMonth)
-            {
-                this.TrainIncomeM[i] = 0;
-            }
-            if (c.get(1) != this.m_iBeforeYear)
-            {
-                this.TrainIncomeY[i] = 0;
-            }
-        }
         if (c.get(5) != this.m_iBeforeDay)
         {
+            System.Array.Clear(this.TrainIncomeD, 0, 40);
             this.m_sdwa[0] = this.m_sdwa[6] = 0;
         }
         if (c.get(2) != this.m_iBeforeMonth)
         {
+            System.Array.Clear(this.TrainIncomeM, 0, 40);
             this.m_sdwa[1] = this.m_sdwa[7] = 0;
-            for (int j = 0; j < 80; ++j)
-            {
-                this.StationPLM[j] = this.StationPTM[j];
-                this.StationPTM[j] = 0;
-            }
+            System.Array.Copy(this.StationPTM, this.StationPLM, 80);
+            System.Array.Clear(this.StationPTM, 0, 80);
         }
         if (c.get(1) != this.m_iBeforeYear)
         {
+            System.Array.Clear(this.TrainIncomeY, 0, 40);
             this.m_sdwa[2] = this.m_sdwa[8] = 0;
         }
         this.m_iBeforeDay = c.get(5);
