@@ -1137,7 +1137,7 @@ internal partial class MainCanvas : Canvas
             {
                 if ((int)(this.m_swa[9] + this.m_swa[5]) + 1 < 128)
                 {
-                    if ((this.m_swa[5] + 2) * this.m_iBlockSize >= this.getHeight())
+                    if ((this.m_swa[5] + 2) * this.m_iBlockSize >= this.getWidth())
                     {
                         this.m_swa[9] += 1;
                     }
@@ -3738,9 +3738,10 @@ internal partial class MainCanvas : Canvas
             this.TrainaSS[index] = (sbyte)station;
             int office = 0;
             int home = 0;
+            int k;
             for (int j = 1; j < 16; j++)
             {
-                for (int k = -j; k <= j; k++)
+                for (k = -j; k <= j; k++)
                 {
                     int x = this.abs(k) - j;
                     int got = this.takeTrain_main(stationY + k, stationX + x, j, sms, 0);
@@ -3770,6 +3771,11 @@ internal partial class MainCanvas : Canvas
                             break;
                         }
                     }
+                }
+                // A break above, at 250 riders, ends the outer rings too.
+                if (k <= j)
+                {
+                    break;
                 }
             }
             // Sixteenths are dropped, so 47 gathered becomes 2 riders.

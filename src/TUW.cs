@@ -35,7 +35,7 @@ class TUGrph {
     }
 
 	public void drawStringEx(J_String str,int x,int y,int v,int w,int iFC,int iBC) {
-		ml(str,x,y,w,v,iFC,iBC);
+		ml(str,x,y,v,w,iFC,iBC);
 	}
 
     public void ml(J_String str,int x,int y,int v,int w,int iFC,int iBC) {
@@ -71,6 +71,9 @@ class TUGrph {
         if (v==0 || iNwidth*m_f.getHeight()/2<=v) {
             m_g.drawString(str,x,y);
         } else {
+            // The limits are relative to the text origin; the wrap works with the right edge and
+            // the bottom.
+            v+=x; w+=y;
             // Line capacity in half-width units, where one unit is half the font height. With
             // height 24 and v-x=120 that is 10 units per line.
             iOLW=(v-x)*2/m_f.getHeight();
@@ -395,9 +398,16 @@ class TUW_Text2 : TUW_Text  {
         } else {
             TUW_Text.m_iaX[n] = m_iaVX[n] * m_iRX / 480;
         }
-        // Limits are always scaled by screen size here, even when they carry the 0x2000 flag.
-        TUW_Text.m_iaW[n] = m_iaVW[n] * m_iRY / 480;
-        TUW_Text.m_iaV[n] = m_iaVV[n] * m_iRX / 480;
+        if ((m_iaVW[n] & 0x2000)!=0) {
+            TUW_Text.m_iaW[n] = (m_iaVW[n] & 0xfff) * m_iFont / 12;
+        } else {
+            TUW_Text.m_iaW[n] = m_iaVW[n] * m_iRY / 480;
+        }
+        if ((m_iaVV[n] & 0x2000)!=0) {
+            TUW_Text.m_iaV[n] = (m_iaVV[n] & 0xfff) * m_iFont / 12;
+        } else {
+            TUW_Text.m_iaV[n] = m_iaVV[n] * m_iRX / 480;
+        }
     }
 }
 

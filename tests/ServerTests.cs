@@ -34,6 +34,15 @@ public class ServerTests : Play
         c.run();
     }
 
+    /// <summary>Whether the screen has a white pixel in x1..x2, y1..y2.</summary>
+    bool White(int x1, int x2, int y1, int y2)
+    {
+        for (int y = y1; y <= y2; y++)
+            for (int x = x1; x <= x2; x++)
+                if ((c.m_bitmap.GetPixel(x, y).ToArgb() & 0xffffff) == 0xffffff) return true;
+        return false;
+    }
+
     [Fact]
     public void LoginTakesTheTypedIdAndRefusesAnEmptyOneOrAWrongPassword()
     {
@@ -117,7 +126,10 @@ public class ServerTests : Play
         End(200000);
         Press(Select);
         Press(Select);
-        Type("Carol");
+        Type("Carol" + new string('x', 55));
+        // the long nickname wraps inside its window: a second line, nothing past the right edge
+        Assert.True(White(250, 400, 100, 124));
+        Assert.False(White(457, 479, 76, 124));
         Choose(c.m_iWndEntryCmd, 2);
         Assert.Equal("2 of 2", Text(c.m_iWndRankResultMain, 1));
     }

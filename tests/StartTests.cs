@@ -46,6 +46,11 @@ public class StartTests : Play
         Assert.Equal(16, c.m_swa[5]);
         Assert.Equal(0, c.m_swa[9]);
         Assert.Equal(16, c.m_swa[7]);
+        // on a screen wider than high the cursor goes on to the right before it scrolls
+        c.m_bitmap = new System.Drawing.Bitmap(640, 480);
+        Press(Right);
+        Assert.Equal(17, c.m_swa[5]);
+        Assert.Equal(0, c.m_swa[9]);
         Assert.Equal(27, c.m_iBlockSize);
         Press(One);
         Assert.Equal(32, c.m_iBlockSize);

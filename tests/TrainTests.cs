@@ -163,6 +163,24 @@ public class TrainTests : Play
     }
 
     [Fact]
+    public void BoardingAmongManyHousesStopsAt250Riders()
+    {
+        NewGame();
+        c.m_sba[3] = 0;
+        for (int y = 0; y < 30; y++)
+            for (int x = 21; x < 30; x++) c.setMapTyp(y, x, 8);
+        Line(20, 10, 30);
+        c.m_swa[6] = 12;
+        c.m_swa[7] = 21;
+        c.constructStation();
+        Put(10, 20, 0);
+        Run(12);
+        Assert.InRange(c.getTrainP(0), 200, 250);
+        // the houses of the outer rings are left as they were
+        Assert.Equal(0, c.getMapPrm(2, 21));
+    }
+
+    [Fact]
     public void APointSendsTheTrainOntoTheBranchOnlyInABranchSlot()
     {
         NewGame();
