@@ -784,7 +784,7 @@ internal partial class MainCanvas : Canvas
     /// </summary>
     public int trainGetOff_main(int s, int t, int p)
     {
-        int i = p;
+        int remaining = p;
         int y = (int)this.StationY[s];
         int x = (int)this.StationX[s];
         for (int j = 1; j < 16; j++)
@@ -794,18 +794,18 @@ internal partial class MainCanvas : Canvas
                 // x2 is |k| - j, so (k, x2) and (k, -x2) trace both sides of the diamond of radius
                 // j. At the tips x2 is 0, and those tiles are visited once.
                 int x2 = this.abs(k) - j;
-                i -= this.trainGetOff_main_main(y + k, x + x2, j, t, i);
+                remaining -= this.trainGetOff_main_main(y + k, x + x2, j, t, remaining);
                 if (x2 != 0)
                 {
-                    i -= this.trainGetOff_main_main(y + k, x - x2, j, t, i);
+                    remaining -= this.trainGetOff_main_main(y + k, x - x2, j, t, remaining);
                 }
-                if (i == 0)
+                if (remaining == 0)
                 {
-                    return p - i;
+                    return p - remaining;
                 }
             }
         }
-        return p - i;
+        return p - remaining;
     }
     
     /// <summary>
@@ -1667,32 +1667,32 @@ internal partial class MainCanvas : Canvas
         int grown = 0;
         while (grown < 500)
         {
-            for (int l = 0; l < 128; ++l)
+            for (int row = 0; row < 128; ++row)
             {
-                for (int m = 0; m < 128; ++m)
+                for (int col = 0; col < 128; ++col)
                 {
-                    if (this.getMapTyp(l, m) == 2)
+                    if (this.getMapTyp(row, col) == 2)
                     {
                         // Growth reads tiles already changed in the same pass, so it can run
                         // several tiles along the scan direction.
-                        if (this.getMapTyp(l - 1, m) == 3 && this.RND_get(8) == 0)
+                        if (this.getMapTyp(row - 1, col) == 3 && this.RND_get(8) == 0)
                         {
-                            this.setMapTyp(l, m, 3);
+                            this.setMapTyp(row, col, 3);
                             grown = grown + 1;
                         }
-                        else if (this.getMapTyp(l + 1, m) == 3 && this.RND_get(8) == 0)
+                        else if (this.getMapTyp(row + 1, col) == 3 && this.RND_get(8) == 0)
                         {
-                            this.setMapTyp(l, m, 3);
+                            this.setMapTyp(row, col, 3);
                             grown = grown + 1;
                         }
-                        else if (this.getMapTyp(l, m - 1) == 3 && this.RND_get(8) == 0)
+                        else if (this.getMapTyp(row, col - 1) == 3 && this.RND_get(8) == 0)
                         {
-                            this.setMapTyp(l, m, 3);
+                            this.setMapTyp(row, col, 3);
                             grown = grown + 1;
                         }
-                        else if (this.getMapTyp(l, m + 1) == 3 && this.RND_get(8) == 0)
+                        else if (this.getMapTyp(row, col + 1) == 3 && this.RND_get(8) == 0)
                         {
-                            this.setMapTyp(l, m, 3);
+                            this.setMapTyp(row, col, 3);
                             grown = grown + 1;
                         }
                     }
@@ -3119,20 +3119,20 @@ internal partial class MainCanvas : Canvas
 	{
 		this.m_sqwCost = 0L;
 		this.m_tug.setColor(6710886);
-		int i = y;
+		int row = y;
 		for (;;)
 		{
-			int num = x;
+			int col = x;
 			for (;;)
 			{
-				int mapY = i + (int)this.m_swa[8];
-				int mapX = num + (int)this.m_swa[9];
+				int mapY = row + (int)this.m_swa[8];
+				int mapX = col + (int)this.m_swa[9];
 				if (s >= -1)
 				{
 					if (this.isBuyLand(mapY, mapX) != 0)
 					{
-						this.m_tug.m_g.drawRect(num * this.m_iBlockSize, this.getHeight() - (i + 1) * this.m_iBlockSize, this.m_iBlockSize, this.m_iBlockSize);
-						this.m_sqwCost += (long)this.getLandValue(i + (int)this.m_swa[8], num + (int)this.m_swa[9]);
+						this.m_tug.m_g.drawRect(col * this.m_iBlockSize, this.getHeight() - (row + 1) * this.m_iBlockSize, this.m_iBlockSize, this.m_iBlockSize);
+						this.m_sqwCost += (long)this.getLandValue(row + (int)this.m_swa[8], col + (int)this.m_swa[9]);
 						int mapTyp = this.getMapTyp(mapY, mapX);
 						if (mapTyp == 3)
 						{
@@ -3156,26 +3156,26 @@ internal partial class MainCanvas : Canvas
 				}
 				else if (this.getMapTyp(mapY, mapX) == 0)
 				{
-					this.m_tug.m_g.drawRect(num * this.m_iBlockSize, this.getHeight() - (i + 1) * this.m_iBlockSize, this.m_iBlockSize, this.m_iBlockSize);
-					this.m_sqwCost += (long)this.getLandValue(i + (int)this.m_swa[8], num + (int)this.m_swa[9]);
+					this.m_tug.m_g.drawRect(col * this.m_iBlockSize, this.getHeight() - (row + 1) * this.m_iBlockSize, this.m_iBlockSize, this.m_iBlockSize);
+					this.m_sqwCost += (long)this.getLandValue(row + (int)this.m_swa[8], col + (int)this.m_swa[9]);
 					if (s == -3)
 					{
 						this.setMapTyp(mapY, mapX, 1);
 					}
 				}
-				if (num == v)
+				if (col == v)
 				{
 					break;
 				}
 				// getSign gives 0 for a one-cell-wide rectangle, but the equality test above exits
 				// first.
-				num += this.getSign(v - x);
+				col += this.getSign(v - x);
 			}
-			if (i == w)
+			if (row == w)
 			{
 				break;
 			}
-			i += this.getSign(w - y);
+			row += this.getSign(w - y);
 		}
 	}
 
@@ -3229,10 +3229,10 @@ internal partial class MainCanvas : Canvas
             viewHeight = (int)this.m_swa[1] * 128;
         }
         g.setParallelView(viewWidth, viewHeight);
-        Vector3D v = new Vector3D((float)(this.m_swa[3] - 1000), (float)(this.m_swa[2] - 1000), 900f);
-        Vector3D v2 = new Vector3D((float)this.m_swa[3], (float)this.m_swa[2], 0f);
+        Vector3D eye = new Vector3D((float)(this.m_swa[3] - 1000), (float)(this.m_swa[2] - 1000), 900f);
+        Vector3D target = new Vector3D((float)this.m_swa[3], (float)this.m_swa[2], 0f);
         Vector3D up = new Vector3D(0f, 0f, 1f);
-        this.m_trans.lookAt(v, v2, up);
+        this.m_trans.lookAt(eye, target, up);
         g.setTransform(this.m_trans);
         Light light = new Light();
         light.setMode(128);
@@ -3246,14 +3246,14 @@ internal partial class MainCanvas : Canvas
         int daylight = 32400000 - this.abs(timeOfDay);
         if (daylight > 3600000)
         {
-            Light light2 = new Light();
-            light2.setMode(129);
-            light2.setColor(16777215);
+            Light sun = new Light();
+            sun.setMode(129);
+            sun.setColor(16777215);
             // Intensity is 0.82 minus 9 h / daylight / 11: 0.73 at noon, and about 0.41 with 2
             // hours of daylight left.
-            light2.setIntensity((float)(0.81999999284744263 - 32400000.0 / (float)daylight / 11.0));
-            light2.setVector(new Vector3D((float)(-(float)timeOfDay / 1000.0 / 60.0 / 60.0), 2f, -3f));
-            g.addLight(light2, null);
+            sun.setIntensity((float)(0.81999999284744263 - 32400000.0 / (float)daylight / 11.0));
+            sun.setVector(new Vector3D((float)(-(float)timeOfDay / 1000.0 / 60.0 / 60.0), 2f, -3f));
+            g.addLight(sun, null);
         }
         g.renderObject3D(this.m_prSea, null);
         for (int i = 0; i < 16; i += 1)
@@ -3284,9 +3284,9 @@ internal partial class MainCanvas : Canvas
         {
             if (this.StationY[n] >= 0)
             {
-                Transform transform2 = new Transform();
-                transform2.translate((int) this.StationX[n] * 64 + 32, (int) this.StationY[n] * 64 + 32, 0f);
-                g.renderObject3D(this.m_prPlatform, transform2);
+                Transform transform = new Transform();
+                transform.translate((int) this.StationX[n] * 64 + 32, (int) this.StationY[n] * 64 + 32, 0f);
+                g.renderObject3D(this.m_prPlatform, transform);
             }
         }
         for (int train = 0; train < 40; ++train)
@@ -3294,11 +3294,11 @@ internal partial class MainCanvas : Canvas
             if (this.TrainY[train] >= 0)
             {
                 this.setPrimitiveTrainClr((int)this.TrainClr[train]);
-                Transform transform3 = new Transform();
-                transform3.translate((int) this.TrainX[train] * 64 + 32, (int) this.TrainY[train] * 64 + 32, 0f);
+                Transform transform = new Transform();
+                transform.translate((int) this.TrainX[train] * 64 + 32, (int) this.TrainY[train] * 64 + 32, 0f);
                 // Each vector step turns 45 degrees.
-                transform3.rotate(0f, 0f, 1f, -this.TrainV[train] * 45);
-                g.renderObject3D(this.m_prTrain, transform3);
+                transform.rotate(0f, 0f, 1f, -this.TrainV[train] * 45);
+                g.renderObject3D(this.m_prTrain, transform);
             }
         }
         if (this.m_bTrainLock == 0)

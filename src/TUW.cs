@@ -35,10 +35,10 @@ class TUGrph {
     }
 
 	public void drawStringEx(J_String str,int x,int y,int v,int w,int iFC,int iBC) {
-		ml(str,x,y,v,w,iFC,iBC);
+		drawStringEx_main(str,x,y,v,w,iFC,iBC);
 	}
 
-    public void ml(J_String str,int x,int y,int v,int w,int iFC,int iBC) {
+    public void drawStringEx_main(J_String str,int x,int y,int v,int w,int iFC,int iBC) {
 
         int iH=m_f.getHeight();
 
@@ -163,7 +163,7 @@ class TUW_Text {
         if (n<0) return;
         y+=m_iaY[n]; x+=m_iaX[n];
         // y is the top of the text; drawStringML expects the baseline, so the ascent is added.
-        int iAscent=y+m_tug.m_iAscent;
+        int iBaseline=y+m_tug.m_iAscent;
         int iH=m_tug.m_f.getHeight();
         int iL= iH * m_sa[n].getBytes().Length / 2;
         // Bit 0x2000000 draws an underline. The background colour goes on the lowest pixel row and
@@ -181,14 +181,14 @@ class TUW_Text {
             // Bit 0x1000000 draws a shadow copy offset by height/24, at least 1 pixel. Without it,
             // the background fills a box the estimated width of the text.
             if ((m_iaBC[n]&0x1000000)!=0) {
-                int ir = (1 > (iH / 24) ) ? (1) : (iH / 24);
-                m_tug.drawStringML(m_sa[n],x + ir,iAscent + ir,m_iaV[n],m_iaW[n]);
+                int iShadow = (1 > (iH / 24) ) ? (1) : (iH / 24);
+                m_tug.drawStringML(m_sa[n],x + iShadow,iBaseline + iShadow,m_iaV[n],m_iaW[n]);
             } else {
                 m_tug.m_g.fillRect(x,y,iL,iH);
             }
         }
         m_tug.setColor(m_iaFC[n]&0xffffff);
-        m_tug.drawStringML(m_sa[n],x,iAscent,m_iaV[n],m_iaW[n]);
+        m_tug.drawStringML(m_sa[n],x,iBaseline,m_iaV[n],m_iaW[n]);
     }
 
     public static void setBC(int n,int c) {
