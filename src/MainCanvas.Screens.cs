@@ -83,8 +83,7 @@ internal partial class MainCanvas
 
     public int addMenu(int y, int x, int v, string[] items)
     {
-        int n = this.addWnd(y, x, v, 2109536, 2109536, items);
-        return n;
+        return this.addWnd(y, x, v, 2109536, 2109536, items);
     }
 
     public void initWnd()
@@ -180,13 +179,12 @@ internal partial class MainCanvas
     /// </summary>
     public int[] createBox(int hy, int hx, int h)
     {
-        int[] box = {
+        return new int[] {
             4, -hx, -hy, h, hx, -hy, h, hx, hy, h, -hx, hy, h,
             4, -hx, -hy, 0, hx, -hy, 0, hx, -hy, h, -hx, -hy, h,
             4, hx, hy, 0, -hx, hy, 0, -hx, hy, h, hx, hy, h,
             4, -hx, hy, 0, -hx, -hy, 0, -hx, -hy, h, -hx, hy, h,
             4, hx, -hy, 0, hx, hy, 0, hx, hy, h, hx, -hy, h };
-        return box;
     }
 
     public void checkKey()

@@ -194,8 +194,7 @@ internal partial class MainCanvas
             amount /= 16;
         }
         this.addMapPrm(y, x, amount / scale);
-        int result = (int)((long)amount * sms / 120000L);
-        return result;
+        return (int)((long)amount * sms / 120000L);
     }
 
     /// <summary>
@@ -467,8 +466,7 @@ internal partial class MainCanvas
     /// </summary>
     public object[] getSaveData()
     {
-        object[] data = { this.m_sba, this.m_swa, this.m_sdwa, this.m_la, this.m_sbaMapTyp, this.m_sbaMapPrm, this.m_sbaMapPr2, this.m_sbaMapVal, this.PointDD, this.PointY, this.PointX, this.RndMap, this.StationDD, this.StationY, this.StationX, this.StationPDH, this.StationPDO, this.StationPLM, this.StationPTM, this.TrainY, this.TrainX, this.TrainV, this.TrainC, this.TrainaSS, this.TrainaPaH, this.TrainaPaO, this.TrainSP, this.TrainTyp, this.TrainClr, this.TrainIncomeD, this.TrainIncomeM, this.TrainIncomeY, this.BuyTrainClr };
-        return data;
+        return new object[] { this.m_sba, this.m_swa, this.m_sdwa, this.m_la, this.m_sbaMapTyp, this.m_sbaMapPrm, this.m_sbaMapPr2, this.m_sbaMapVal, this.PointDD, this.PointY, this.PointX, this.RndMap, this.StationDD, this.StationY, this.StationX, this.StationPDH, this.StationPDO, this.StationPLM, this.StationPTM, this.TrainY, this.TrainX, this.TrainV, this.TrainC, this.TrainaSS, this.TrainaPaH, this.TrainaPaO, this.TrainSP, this.TrainTyp, this.TrainClr, this.TrainIncomeD, this.TrainIncomeM, this.TrainIncomeY, this.BuyTrainClr };
     }
 
     /// <summary>

@@ -382,8 +382,7 @@ internal partial class MainCanvas : Canvas
     
     public int getKeta(int n)
     {
-        int keta = this.getKeta((long)n);
-        return keta;
+        return this.getKeta((long)n);
     }
     
     public int getSign(int n)
@@ -545,8 +544,7 @@ internal partial class MainCanvas : Canvas
 
     public int getKetaHex(int n)
     {
-        int ketaHex = this.getKetaHex((long)n);
-        return ketaHex;
+        return this.getKetaHex((long)n);
     }
     
     /// <summary>
@@ -603,8 +601,7 @@ internal partial class MainCanvas : Canvas
     /// </summary>
     public sbyte[] toASBFromABit(sbyte[] asb, int i, int n)
     {
-        sbyte[] bits = null;
-        bits = new sbyte[n * 8];
+        sbyte[] bits = new sbyte[n * 8];
         for (int j = 0; j < n; ++j)
         {
             this.toASBFromBit(bits, j * 8, (int)asb[j + i]);
@@ -623,14 +620,12 @@ internal partial class MainCanvas : Canvas
     public int toBitFromByte(int bt, int i)
     {
         int mask = 1 << i;
-        int result = (bt & mask) / mask;
-        return result;
+        return (bt & mask) / mask;
     }
     
     public int toBitFromASB(sbyte[] asb, int n)
     {
-        int result = this.toBitFromSBYTE(asb[n / 8], n % 8);
-        return result;
+        return this.toBitFromSBYTE(asb[n / 8], n % 8);
     }
     
     /// <summary>
@@ -639,8 +634,7 @@ internal partial class MainCanvas : Canvas
     public int toBitFromSBYTE(sbyte sb, int n)
     {
         n = 1 << n;
-        int bit = (this.toUnsigned(sb) & n) / n;
-        return bit;
+        return (this.toUnsigned(sb) & n) / n;
     }
     
     public int toUnsigned(sbyte sb)
@@ -655,8 +649,7 @@ internal partial class MainCanvas : Canvas
     
     public J_String toString(sbyte[] a)
     {
-        J_String result = new J_String(a, 0, this.m_strlen(a));
-        return result;
+        return new J_String(a, 0, this.m_strlen(a));
     }
     
     /// <summary>
@@ -1216,46 +1209,22 @@ internal partial class MainCanvas : Canvas
                 this.m_iMsgWait = 0;
                 this.m_bRepaint = 1;
             }
-            int x;
             if (0 > this.m_swa[2])
             {
-                x = 0;
+                this.m_swa[2] = 0;
             }
-            else
-            {
-                x = this.m_swa[2];
-            }
-            this.m_swa[2] = (short)x;
-            int x2;
             if (0 > this.m_swa[3])
             {
-                x2 = 0;
+                this.m_swa[3] = 0;
             }
-            else
-            {
-                x2 = this.m_swa[3];
-            }
-            this.m_swa[3] = (short)x2;
-            int x3;
             if (8191 < this.m_swa[2])
             {
-                x3 = 8191;
+                this.m_swa[2] = 8191;
             }
-            else
-            {
-                x3 = this.m_swa[2];
-            }
-            this.m_swa[2] = (short)x3;
-            int x4;
             if (8191 < this.m_swa[3])
             {
-                x4 = 8191;
+                this.m_swa[3] = 8191;
             }
-            else
-            {
-                x4 = this.m_swa[3];
-            }
-            this.m_swa[3] = (short)x4;
             // 8191 / 64 keeps the tile within 0 to 127.
             this.m_swa[6] = (short)(this.m_swa[2] / 64);
             this.m_swa[7] = (short)(this.m_swa[3] / 64);
@@ -1373,8 +1342,7 @@ internal partial class MainCanvas : Canvas
             }
             this.m_bRepaint = 1;
         }
-        int result = this.checkWndKey(iWnd);
-        return result;
+        return this.checkWndKey(iWnd);
     }
     
     /// <summary>
@@ -1792,10 +1760,9 @@ internal partial class MainCanvas : Canvas
 
     public Group createGroup_main(int no, int[] ia, int clr)
     {
-        Group result = null;
         this.m_praBuilding[no * 2] = this.createPrimitive(ia, clr, 3);
         this.m_praBuilding[no * 2 + 1] = this.createPrimitive(ia, clr, 4);
-        result = new Group();
+        Group result = new Group();
         if (this.m_praBuilding[no * 2] != null)
         {
             result.addElement(this.m_praBuilding[no * 2]);
@@ -1815,9 +1782,6 @@ internal partial class MainCanvas : Canvas
     public Primitive createPrimitive(int[] ia, int clr, int type)
     {
         int faceCount = 0;
-        Primitive primitive = null;
-        int[] vertices = null;
-        int[] colors = null;
         int vertexCount;
         if (type == 3)
         {
@@ -1843,9 +1807,9 @@ internal partial class MainCanvas : Canvas
         }
         else
         {
-            primitive = new Primitive(type, 2560, faceCount);
-            vertices = primitive.getVertexArray();
-            colors = primitive.getColorArray();
+            Primitive primitive = new Primitive(type, 2560, faceCount);
+            int[] vertices = primitive.getVertexArray();
+            int[] colors = primitive.getColorArray();
             int face = 0;
             for (int j = 0; j < ia.Length; ++j)
             {
@@ -1878,14 +1842,10 @@ internal partial class MainCanvas : Canvas
     /// </summary>
     public Vector3D createNormalArray(int[] ia, int idx)
     {
-        Vector3D result = null;
-        Vector3D v = null;
-        Vector3D v2 = null;
-        v = new Vector3D((float)(ia[idx + 3] - ia[idx]), (float)(ia[idx + 4] - ia[idx + 1]), (float)(ia[idx + 5] - ia[idx + 2]));
-        v2 = new Vector3D((float)(ia[idx + 6] - ia[idx]), (float)(ia[idx + 7] - ia[idx + 1]), (float)(ia[idx + 8] - ia[idx + 2]));
+        Vector3D v = new Vector3D((float)(ia[idx + 3] - ia[idx]), (float)(ia[idx + 4] - ia[idx + 1]), (float)(ia[idx + 5] - ia[idx + 2]));
+        Vector3D v2 = new Vector3D((float)(ia[idx + 6] - ia[idx]), (float)(ia[idx + 7] - ia[idx + 1]), (float)(ia[idx + 8] - ia[idx + 2]));
         v.cross(v2);
-        result = v;
-        return result;
+        return v;
     }
     
     public void createNormalArray(Primitive pr)
@@ -2119,8 +2079,7 @@ internal partial class MainCanvas : Canvas
     {
         int dy = (int) this.StationY[a] - (int) this.StationY[b];
         int dx = (int) this.StationX[a] - (int) this.StationX[b];
-        int result = (int)Math.sqrt(dy * dy + dx * dx);
-        return result;
+        return (int)Math.sqrt(dy * dy + dx * dx);
     }
     
     /// <summary>
@@ -2129,15 +2088,13 @@ internal partial class MainCanvas : Canvas
     /// </summary>
     public void drawArrow()
     {
-        int[] ys = null;
-        int[] xs = null;
         int size = this.m_iBlockSize / 2;
         int vy = this.getVY(this.m_iArrow);
         int vx = this.getVX(this.m_iArrow);
         int centerY = this.getHeight() - (int)this.m_swa[4] * this.m_iBlockSize - size;
         int centerX = (int)this.m_swa[5] * this.m_iBlockSize + size;
-        ys = new int[3];
-        xs = new int[3];
+        int[] ys = new int[3];
+        int[] xs = new int[3];
         if (this.abs(vy) + this.abs(vx) == 2)
         {
             size = size * 2 / 3;
@@ -2227,20 +2184,17 @@ internal partial class MainCanvas : Canvas
     
     public int getClrR(int c)
     {
-        int byteFromInt = this.getByteFromInt(c, 2);
-        return byteFromInt;
+        return this.getByteFromInt(c, 2);
     }
     
     public int getClrG(int c)
     {
-        int byteFromInt = this.getByteFromInt(c, 1);
-        return byteFromInt;
+        return this.getByteFromInt(c, 1);
     }
     
     public int getClrB(int c)
     {
-        int byteFromInt = this.getByteFromInt(c, 0);
-        return byteFromInt;
+        return this.getByteFromInt(c, 0);
     }
     
     /// <summary>
@@ -2248,8 +2202,7 @@ internal partial class MainCanvas : Canvas
     /// </summary>
     public int getDiaTime(int ms)
     {
-        int result = (int)((this.m_la[0] + (long)ms) / 1000L / 60L / 30L % 48L);
-        return result;
+        return (int)((this.m_la[0] + (long)ms) / 1000L / 60L / 30L % 48L);
     }
     
     /// <summary>
@@ -2323,8 +2276,7 @@ internal partial class MainCanvas : Canvas
     
     public int getFontSize()
     {
-        int height = this.getDJFont().getHeight();
-        return height;
+        return this.getDJFont().getHeight();
     }
     
     /// <summary>
@@ -2332,20 +2284,17 @@ internal partial class MainCanvas : Canvas
     /// </summary>
     public int getHour(int ams)
     {
-        int result = (int)((this.m_la[0] + (long)ams) / 1000L / 60L / 60L);
-        return result;
+        return (int)((this.m_la[0] + (long)ams) / 1000L / 60L / 60L);
     }
     
     public int getHour()
     {
-        int hour = this.getHour(0);
-        return hour;
+        return this.getHour(0);
     }
     
     public int getLandValue(int y, int x)
     {
-        int landValue = this.getLandValue(this.getMapVal(y, x));
-        return landValue;
+        return this.getLandValue(this.getMapVal(y, x));
     }
     
     /// <summary>
@@ -2353,8 +2302,7 @@ internal partial class MainCanvas : Canvas
     /// </summary>
     public int getLandValue(int v)
     {
-        int result = this.pow_2_8(v) / 4;
-        return result;
+        return this.pow_2_8(v) / 4;
     }
     
     public int getTrainP(int n)
@@ -2425,8 +2373,7 @@ internal partial class MainCanvas : Canvas
     
     public int getVectorDiffFromD(int a, int b)
     {
-        int vectorDiff = this.getVectorDiff(this.getVector(a), this.getVector(b));
-        return vectorDiff;
+        return this.getVectorDiff(this.getVector(a), this.getVector(b));
     }
     
     public int getMapPrm(int y, int x)
@@ -2902,8 +2849,7 @@ internal partial class MainCanvas : Canvas
 
 	public void getTimeString(ref J_String a, long t)
 	{
-		Calendar calendar = null;
-		calendar = Calendar.getInstance();
+		Calendar calendar = Calendar.getInstance();
 		calendar.setTimeInMillis(t);
 		this.getTimeString_main(ref a, calendar);
 	}
@@ -3405,15 +3351,12 @@ internal partial class MainCanvas : Canvas
     
     public unsafe void putMsg(sbyte* s, int t)
     {
-        J_String param = new J_String(s);
-        J_String param2 = new J_String(param);
-        this.putMsg(param2, t);
+        this.putMsg(new J_String(s), t);
     }
     
     public void putMsg(J_String s, int t)
     {
-        J_String param = new J_String(s);
-        TUWnd.setString(this.m_iWndMsg, 0, param);
+        TUWnd.setString(this.m_iWndMsg, 0, new J_String(s));
         this.m_iMsgWait = t;
     }
     
@@ -3831,8 +3774,7 @@ internal partial class MainCanvas : Canvas
     
     public int searchPointIndex()
     {
-        int result = this.searchPointIndex((int) (this.m_swa[4] + this.m_swa[8]), (int) (this.m_swa[5] + this.m_swa[9]));
-        return result;
+        return this.searchPointIndex((int) (this.m_swa[4] + this.m_swa[8]), (int) (this.m_swa[5] + this.m_swa[9]));
     }
     
     public int searchStationIndex(int y, int x)
@@ -3850,8 +3792,7 @@ internal partial class MainCanvas : Canvas
     
     public int searchStationIndex()
     {
-        int result = this.searchStationIndex((int) (this.m_swa[4] + this.m_swa[8]), (int) (this.m_swa[5] + this.m_swa[9]));
-        return result;
+        return this.searchStationIndex((int) (this.m_swa[4] + this.m_swa[8]), (int) (this.m_swa[5] + this.m_swa[9]));
     }
     
     /// <summary>

@@ -7,8 +7,7 @@ class Connector
 
     public unsafe static HttpConnection open(sbyte* url,int mode,byte timeouts)
     {
-        HttpConnection ht = new HttpConnection(url);
-        return ht;
+        return new HttpConnection(url);
     }
 }
 
@@ -57,8 +56,7 @@ class TUGrph {
 
     public void drawStringML(J_String str,int x,int y,int v,int w){
 
-        sbyte[] sb = null;
-        sb = str.getBytes() ;
+        sbyte[] sb = str.getBytes() ;
 
         J_String str2=null;
         int iOLW;
@@ -261,8 +259,7 @@ class TUWnd {
 
 	public unsafe static void addText(int n, int y, int x, int fc, int bc, sbyte* cp)
 	{
-        J_String s = null;
-        s = new J_String(cp);
+        J_String s = new J_String(cp);
         
         addText(n, y, x, fc, bc, s);
 	}
@@ -280,8 +277,7 @@ class TUWnd {
     }
 
     public static int getText(int n, int i) {
-        int ret=m_iaT[n*256+i];
-        return ret;
+        return m_iaT[n*256+i];
     }
 
     public static int getTextCount(int n) {
@@ -314,8 +310,7 @@ class TUWnd {
 
     public unsafe static void setString(int n, int i, sbyte* cp)
 	{
-        J_String s = null;
-        s = new J_String(cp);
+        J_String s = new J_String(cp);
 
         TUW_Text.m_sa[getText(n, i)] = s;
 	}
@@ -467,8 +462,7 @@ class TUWnd2 : TUWnd {
 
 	public unsafe static void addText(int n, int y, int x, int fc, int bc, sbyte* cp)
 	{
-        J_String s = null;
-        s = new J_String(cp);
+        J_String s = new J_String(cp);
 
         addText(n, y, x, fc, bc, s);
 	}
