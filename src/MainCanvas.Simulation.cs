@@ -47,7 +47,7 @@ internal partial class MainCanvas
                     this.m_sqwCost += 100L;
                     if (t >= 1 && t <= 3)
                     {
-                        this.m_sqwCost += (long)this.getLandValue(y, x);
+                        this.m_sqwCost += this.getLandValue(y, x);
                     }
                     if (t == 3)
                     {
@@ -62,7 +62,7 @@ internal partial class MainCanvas
                 {
                     if (t >= 1 && t <= 3)
                     {
-                        this.m_la[3] += (long)this.getLandValue(y, x);
+                        this.m_la[3] += this.getLandValue(y, x);
                     }
                     this.setMapTyp(y, x, 4, add);
                     if (this.countBitByte(add) == 3)

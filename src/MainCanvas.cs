@@ -604,7 +604,7 @@ internal partial class MainCanvas : Canvas
         sbyte[] bits = new sbyte[n * 8];
         for (int j = 0; j < n; ++j)
         {
-            this.toASBFromBit(bits, j * 8, (int)asb[j + i]);
+            this.toASBFromBit(bits, j * 8, asb[j + i]);
         }
         return bits;
     }
@@ -701,13 +701,13 @@ internal partial class MainCanvas : Canvas
         for (int slot = 0; slot < 16; slot++)
         {
             int index = n * 16 + slot;
-            int home = (int)this.TrainaPaH[index];
-            int office = (int)this.TrainaPaO[index];
+            int home = this.TrainaPaH[index];
+            int office = this.TrainaPaO[index];
             if (home + office == 0)
             {
                 break;
             }
-            int origin = (int)this.TrainaSS[index];
+            int origin = this.TrainaSS[index];
             int dist = this.distance(origin, st);
             // Riders back at the station they boarded simply leave; their group is always removed
             // below. Their numbers come off that station's demand, which is held at zero or above.
@@ -747,7 +747,7 @@ internal partial class MainCanvas : Canvas
                 // The fare is distance times riders over five, so 10 tiles with 8 riders earns 16.
                 // The per-train income totals store it scaled by 100000.
                 int fare = dist * (offHome + offOffice) / 5;
-                this.addFund((long)fare);
+                this.addFund(fare);
                 this.TrainIncomeD[n] += fare * 100000;
                 this.TrainIncomeM[n] += fare * 100000;
                 this.TrainIncomeY[n] += fare * 100000;
@@ -778,8 +778,8 @@ internal partial class MainCanvas : Canvas
     public int trainGetOff_main(int s, int t, int p)
     {
         int remaining = p;
-        int y = (int)this.StationY[s];
-        int x = (int)this.StationX[s];
+        int y = this.StationY[s];
+        int x = this.StationX[s];
         for (int j = 1; j < 16; j++)
         {
             for (int k = -j; k <= j; k++)
@@ -869,9 +869,9 @@ internal partial class MainCanvas : Canvas
         int j;
         for (j = 0; j < 40; ++j)
         {
-            if ((int)this.TrainY[j] >= 0)
+            if (this.TrainY[j] >= 0)
             {
-                if ((int)this.TrainSP[j] < 0)
+                if (this.TrainSP[j] < 0)
                 {
                     if (nextCount > -this.TrainSP[j])
                     {
@@ -880,7 +880,7 @@ internal partial class MainCanvas : Canvas
                 }
                 else
                 {
-                    int remaining = this.advanceTrain_timeRequired((int)this.TrainV[j], (int)(this.TrainTyp[j] + 3)) - this.TrainC[j];
+                    int remaining = this.advanceTrain_timeRequired(this.TrainV[j], this.TrainTyp[j] + 3) - this.TrainC[j];
                     if (nextCount > remaining)
                     {
                         nextCount = remaining;
@@ -917,7 +917,7 @@ internal partial class MainCanvas : Canvas
     /// </summary>
     public void buyTochi()
     {
-        this.selectRegion(this.m_iFY - this.m_swa[8], this.m_iFX - this.m_swa[9], (int)this.m_swa[4], (int)this.m_swa[5], 0);
+        this.selectRegion(this.m_iFY - this.m_swa[8], this.m_iFX - this.m_swa[9], this.m_swa[4], this.m_swa[5], 0);
         this.m_la[3] += this.m_sqwCost;
         this.addFund(-this.m_sqwCost);
     }
@@ -928,7 +928,7 @@ internal partial class MainCanvas : Canvas
     /// </summary>
     public void sellTochi()
     {
-        this.selectRegion(this.m_iFY - this.m_swa[8], this.m_iFX - this.m_swa[9], (int)this.m_swa[4], (int)this.m_swa[5], -3);
+        this.selectRegion(this.m_iFY - this.m_swa[8], this.m_iFX - this.m_swa[9], this.m_swa[4], this.m_swa[5], -3);
         this.m_la[3] -= this.m_sqwCost;
         this.addFund(this.m_sqwCost * 95L / 100L);
     }
@@ -942,14 +942,14 @@ internal partial class MainCanvas : Canvas
     {
         int price = (this.m_iBuyTrain + 2) * 10000;
         byte result;
-        if (this.m_la[1] + this.m_la[3] < (long)price)
+        if (this.m_la[1] + this.m_la[3] < price)
         {
             result = 0;
         }
         else
         {
-            this.m_la[3] += (long)price * 8L / 10L;
-            this.addFund((long)(-(long)price));
+            this.m_la[3] += price * 8L / 10L;
+            this.addFund(-(long)price);
             int index = this.m_iTrainC + this.m_iTrainS;
             // -1 marks a train that is owned but not yet on the map; -2 marks a free slot.
             this.TrainY[index] = -1;
@@ -970,8 +970,8 @@ internal partial class MainCanvas : Canvas
     public void sellTrain(int n)
     {
         int price = (this.TrainTyp[n] + 2) * 10000;
-        this.m_la[3] -= (long)price * 8L / 10L;
-        this.addFund((long)price * 7L / 10L);
+        this.m_la[3] -= price * 8L / 10L;
+        this.addFund(price * 7L / 10L);
         this.TrainY[n] = -2;
     }
     
@@ -1039,7 +1039,7 @@ internal partial class MainCanvas : Canvas
     {
         if (MainCanvas.m_sbaKey[0] == 1 || MainCanvas.m_sbaKey[1] == 1 || MainCanvas.m_sbaKey[2] == 1 || MainCanvas.m_sbaKey[3] == 1)
         {
-            this.m_iArrow = this.nextVector(this.getMapPrm((int)(this.m_swa[4] + this.m_swa[8]), (int)(this.m_swa[5] + this.m_swa[9])), this.m_iArrow);
+            this.m_iArrow = this.nextVector(this.getMapPrm(this.m_swa[4] + this.m_swa[8], this.m_swa[5] + this.m_swa[9]), this.m_iArrow);
             this.m_bRepaint = 1;
         }
         int result;
@@ -1071,7 +1071,7 @@ internal partial class MainCanvas : Canvas
         {
             if (MainCanvas.m_sbaKey[0] == 1 || (MainCanvas.m_sbaKey[0] > 10 && (MainCanvas.m_sbaKey[0] & 0x1) == 0x1))
             {
-                if ((int)(this.m_swa[8] + this.m_swa[4]) + 1 < 128)
+                if (this.m_swa[8] + this.m_swa[4] + 1 < 128)
                 {
                     // Row 0 is at the bottom of the screen. Scrolling starts when the next row
                     // would reach the font line at the top.
@@ -1093,7 +1093,7 @@ internal partial class MainCanvas : Canvas
                 {
                     // The fund window's line count (low two bits of m_sba[5]) widens the bottom
                     // margin before scrolling down.
-                    int margin = (int) this.m_sba[5] & 3;
+                    int margin = this.m_sba[5] & 3;
                     margin *= this.m_fontM.getHeight() * 2 / this.m_iBlockSize;
                     if (this.m_swa[4] < margin + 3)
                     {
@@ -1128,7 +1128,7 @@ internal partial class MainCanvas : Canvas
             }
             if (MainCanvas.m_sbaKey[3] == 1 || (MainCanvas.m_sbaKey[3] > 10 && (MainCanvas.m_sbaKey[3] & 0x1) == 0x1))
             {
-                if ((int)(this.m_swa[9] + this.m_swa[5]) + 1 < 128)
+                if (this.m_swa[9] + this.m_swa[5] + 1 < 128)
                 {
                     if ((this.m_swa[5] + 2) * this.m_iBlockSize >= this.getWidth())
                     {
@@ -1364,11 +1364,11 @@ internal partial class MainCanvas : Canvas
         int result;
         if (MainCanvas.m_sbaKey[4] == 1)
         {
-            result = (int) (TUWnd2.m_ia2Pos[iWnd] + 1);
+            result = TUWnd2.m_ia2Pos[iWnd] + 1;
         }
         else if (MainCanvas.m_sbaKey[5] == 1)
         {
-            result = -(int) TUWnd2.m_ia2Pos[iWnd] - 1;
+            result = -TUWnd2.m_ia2Pos[iWnd] - 1;
         }
         else
         {
@@ -1394,29 +1394,29 @@ internal partial class MainCanvas : Canvas
                     // Channels 1 to 3 map to bytes 2 to 0. Each byte is kept within 0..255, so a
                     // step never carries into the next channel.
                     int channel = 3 - this.m_iBuyTrainClr;
-                    int component = this.getByteFromInt(this.BuyTrainClr[(int)this.m_iBuyTrain], channel);
+                    int component = this.getByteFromInt(this.BuyTrainClr[this.m_iBuyTrain], channel);
                     if (MainCanvas.m_sbaKey[0] > 0)
                     {
                         if (component < 255)
                         {
-                            this.BuyTrainClr[(int)this.m_iBuyTrain] += 1 << channel * 8;
+                            this.BuyTrainClr[this.m_iBuyTrain] += 1 << channel * 8;
                         }
                     }
                     else if (component > 0)
                     {
-                        this.BuyTrainClr[(int)this.m_iBuyTrain] -= 1 << channel * 8;
+                        this.BuyTrainClr[this.m_iBuyTrain] -= 1 << channel * 8;
                     }
                 }
                 else
                 {
                     if (this.m_iYesNoY == 0)
                     {
-                        TUWnd.swapTextColor(this.m_iWndYesNo, (int)this.m_iYesNoPos);
-                        TUWnd.setTextFC(this.m_iWndYesNo, 1 - (int)this.m_iYesNoPos, 6710886);
+                        TUWnd.swapTextColor(this.m_iWndYesNo, this.m_iYesNoPos);
+                        TUWnd.setTextFC(this.m_iWndYesNo, 1 - this.m_iYesNoPos, 6710886);
                     }
                     else
                     {
-                        TUWnd.swapTextColor(iWnd, (int)(this.m_iYesNoY + 2));
+                        TUWnd.swapTextColor(iWnd, this.m_iYesNoY + 2);
                     }
                     if (MainCanvas.m_sbaKey[0] > 0)
                     {
@@ -1431,12 +1431,12 @@ internal partial class MainCanvas : Canvas
                     }
                     if (this.m_iYesNoY == 0)
                     {
-                        TUWnd.setTextFC(this.m_iWndYesNo, 1 - (int)this.m_iYesNoPos, 16777215);
-                        TUWnd.swapTextColor(this.m_iWndYesNo, (int)this.m_iYesNoPos);
+                        TUWnd.setTextFC(this.m_iWndYesNo, 1 - this.m_iYesNoPos, 16777215);
+                        TUWnd.swapTextColor(this.m_iWndYesNo, this.m_iYesNoPos);
                     }
                     else
                     {
-                        TUWnd.swapTextColor(iWnd, (int)(this.m_iYesNoY + 2));
+                        TUWnd.swapTextColor(iWnd, this.m_iYesNoY + 2);
                     }
                 }
                 this.m_bRepaint = 1;
@@ -1446,9 +1446,9 @@ internal partial class MainCanvas : Canvas
         {
             if (this.m_iYesNoY == 0)
             {
-                TUWnd.swapTextColor(this.m_iWndYesNo, (int)this.m_iYesNoPos);
-                this.m_iYesNoPos = 1 - (int)this.m_iYesNoPos;
-                TUWnd.swapTextColor(this.m_iWndYesNo, (int)this.m_iYesNoPos);
+                TUWnd.swapTextColor(this.m_iWndYesNo, this.m_iYesNoPos);
+                this.m_iYesNoPos = 1 - this.m_iYesNoPos;
+                TUWnd.swapTextColor(this.m_iWndYesNo, this.m_iYesNoPos);
             }
             else if (this.m_iYesNoY == -1)
             {
@@ -1488,7 +1488,7 @@ internal partial class MainCanvas : Canvas
             this.m_iBuyTrainClr = 0;
             if (this.m_iYesNoY == 0)
             {
-                TUWnd.swapTextColor(this.m_iWndYesNo, (int)this.m_iYesNoPos);
+                TUWnd.swapTextColor(this.m_iWndYesNo, this.m_iYesNoPos);
             }
             else
             {
@@ -1496,29 +1496,29 @@ internal partial class MainCanvas : Canvas
                 // as it is.
                 if (bSub == 0)
                 {
-                    return (int)(this.m_iYesNoPos + 1);
+                    return this.m_iYesNoPos + 1;
                 }
-                TUWnd.swapTextColor(iWnd, (int)(this.m_iYesNoY + 2));
+                TUWnd.swapTextColor(iWnd, this.m_iYesNoY + 2);
                 if (this.m_iYesNoPos != 0)
                 {
                     return 0;
                 }
-                TUWnd.setTextFC(this.m_iWndYesNo, 1 - (int)this.m_iYesNoPos, 16777215);
+                TUWnd.setTextFC(this.m_iWndYesNo, 1 - this.m_iYesNoPos, 16777215);
                 this.m_iYesNoY = 0;
             }
             this.m_bYesNo = 0;
-            result = (int)(this.m_iYesNoPos + 1);
+            result = this.m_iYesNoPos + 1;
         }
         else if (MainCanvas.m_sbaKey[5] == 1)
         {
             if (this.m_iYesNoY == 0)
             {
-                TUWnd.swapTextColor(this.m_iWndYesNo, (int)this.m_iYesNoPos);
+                TUWnd.swapTextColor(this.m_iWndYesNo, this.m_iYesNoPos);
             }
             else
             {
-                TUWnd.swapTextColor(iWnd, (int)(this.m_iYesNoY + 2));
-                TUWnd.setTextFC(this.m_iWndYesNo, 1 - (int)this.m_iYesNoPos, 16777215);
+                TUWnd.swapTextColor(iWnd, this.m_iYesNoY + 2);
+                TUWnd.setTextFC(this.m_iWndYesNo, 1 - this.m_iYesNoPos, 16777215);
                 if (bSub != 0)
                 {
                     this.m_iYesNoY = 0;
@@ -1526,7 +1526,7 @@ internal partial class MainCanvas : Canvas
             }
             this.m_bBuyTrain = 0;
             this.m_bYesNo = 0;
-            result = -(int)this.m_iYesNoPos - 1;
+            result = -this.m_iYesNoPos - 1;
         }
         else
         {
@@ -1539,8 +1539,8 @@ internal partial class MainCanvas : Canvas
     {
         this.extendRail(
                 this.getDirection(
-                (int) (this.m_swa[4] + this.m_swa[8]), 
-                (int) (this.m_swa[5] + this.m_swa[9]), 
+                this.m_swa[4] + this.m_swa[8], 
+                this.m_swa[5] + this.m_swa[9], 
                 this.m_iFY, 
                 this.m_iFX), 
             1);
@@ -1554,8 +1554,8 @@ internal partial class MainCanvas : Canvas
     /// </summary>
     public int constructStation()
     {
-        int y = (int)this.m_swa[6];
-        int x = (int)this.m_swa[7];
+        int y = this.m_swa[6];
+        int x = this.m_swa[7];
         int index;
         for (index = 0; index < 80; ++index)
         {
@@ -1584,7 +1584,7 @@ internal partial class MainCanvas : Canvas
             if (this.getMapTyp(y, x) != 0)
             {
                 int landValue = this.getLandValue(y, x);
-                this.m_la[3] += (long)landValue;
+                this.m_la[3] += landValue;
                 this.addFund(-(long)landValue);
             }
             this.setMapTyp(y, x, 6, index);
@@ -1745,7 +1745,7 @@ internal partial class MainCanvas : Canvas
         }
         for (short index = 0; index < 16384; index += 1)
         {
-            this.RndMap[(int)index] = index;
+            this.RndMap[index] = index;
         }
         // Swaps each entry with a random one, leaving a permutation of all 16384 tile indices for
         // develop.
@@ -1842,8 +1842,8 @@ internal partial class MainCanvas : Canvas
     /// </summary>
     public Vector3D createNormalArray(int[] ia, int idx)
     {
-        Vector3D v = new Vector3D((float)(ia[idx + 3] - ia[idx]), (float)(ia[idx + 4] - ia[idx + 1]), (float)(ia[idx + 5] - ia[idx + 2]));
-        Vector3D v2 = new Vector3D((float)(ia[idx + 6] - ia[idx]), (float)(ia[idx + 7] - ia[idx + 1]), (float)(ia[idx + 8] - ia[idx + 2]));
+        Vector3D v = new Vector3D(ia[idx + 3] - ia[idx], ia[idx + 4] - ia[idx + 1], ia[idx + 5] - ia[idx + 2]);
+        Vector3D v2 = new Vector3D(ia[idx + 6] - ia[idx], ia[idx + 7] - ia[idx + 1], ia[idx + 8] - ia[idx + 2]);
         v.cross(v2);
         return v;
     }
@@ -1901,8 +1901,8 @@ internal partial class MainCanvas : Canvas
                     // tiles (255*255/4096); with range 128 it reaches at most 3.
                     int dy = this.RND_get(range) * this.RND_get(range) / 4096 * (this.RND_get(2) * 2 - 1);
                     int dx = this.RND_get(range) * this.RND_get(range) / 4096 * (this.RND_get(2) * 2 - 1);
-                    int y = dy + (int)this.StationY[i];
-                    int x = dx + (int)this.StationX[i];
+                    int y = dy + this.StationY[i];
+                    int x = dx + this.StationX[i];
                     int cost = this.eviction(y, x);
                     if (isOffice == 1)
                     {
@@ -1950,7 +1950,7 @@ internal partial class MainCanvas : Canvas
                     // root of 8000, about 9.4. At distance 0 that is 9.4 / 5 = 1, and cost 0
                     // leaves level 1. Unclearable tiles cost int.MaxValue, which drives the level
                     // negative.
-                    int level = (int)(Math.sqrt(Math.sqrt(this.RND_get(demand * 500) + demand * 250)) / (double)(this.abs(dy) * roadFactor + 5 + this.abs(dx) * roadFactor)) - cost + bonus;
+                    int level = (int)(Math.sqrt(Math.sqrt(this.RND_get(demand * 500) + demand * 250)) / (this.abs(dy) * roadFactor + 5 + this.abs(dx) * roadFactor)) - cost + bonus;
                     // A tile is built only when the level is at least 1 and covers its eviction
                     // cost. Type 3 tiles skip the cost test.
                     if (level >= 1 && (level >= cost || this.getMapTyp(y, x) == 3))
@@ -1979,15 +1979,15 @@ internal partial class MainCanvas : Canvas
         }
         for (int j = 0; j < 16; ++j)
         {
-            int yx = (int)RndMap[this.m_swa[0]];
+            int yx = this.RndMap[this.m_swa[0]];
             int tileY = yx / 128;
             int tileX = yx % 128;
             // On a station tile the map parameter holds the station index. The value moves one
             // step toward the square root of that station's StationPLM and never passes 127.
             if (m_sbaMapTyp[yx] == 6)
             {
-                int station = (int)this.m_sbaMapPrm[yx];
-                if ((int)(this.m_sbaMapVal[yx]) < Math.sqrt(this.StationPLM[station]) && (int)(this.m_sbaMapVal[yx]) < 127)
+                int station = this.m_sbaMapPrm[yx];
+                if (this.m_sbaMapVal[yx] < Math.sqrt(this.StationPLM[station]) && this.m_sbaMapVal[yx] < 127)
                 {
                     this.addMapVal(yx, 1);
                 }
@@ -2005,14 +2005,14 @@ internal partial class MainCanvas : Canvas
                 {
                     neighborVal--;
                 }
-                if ((int)this.m_sbaMapVal[yx] < neighborVal)
+                if (this.m_sbaMapVal[yx] < neighborVal)
                 {
                     this.setMapVal(yx, neighborVal);
                 }
                 int roadExtends = this.getRoadExtends(yx);
                 // A tile with value above 1 that has a road or station crossing beside it becomes
                 // road along the axis found.
-                if (roadExtends != 0 && (int)this.m_sbaMapVal[yx] > 1)
+                if (roadExtends != 0 && this.m_sbaMapVal[yx] > 1)
                 {
                     this.setMapTyp(tileY, tileX, 5, roadExtends);
                 }
@@ -2077,8 +2077,8 @@ internal partial class MainCanvas : Canvas
     /// </summary>
     public int distance(int a, int b)
     {
-        int dy = (int) this.StationY[a] - (int) this.StationY[b];
-        int dx = (int) this.StationX[a] - (int) this.StationX[b];
+        int dy = this.StationY[a] - this.StationY[b];
+        int dx = this.StationX[a] - this.StationX[b];
         return (int)Math.sqrt(dy * dy + dx * dx);
     }
     
@@ -2091,8 +2091,8 @@ internal partial class MainCanvas : Canvas
         int size = this.m_iBlockSize / 2;
         int vy = this.getVY(this.m_iArrow);
         int vx = this.getVX(this.m_iArrow);
-        int centerY = this.getHeight() - (int)this.m_swa[4] * this.m_iBlockSize - size;
-        int centerX = (int)this.m_swa[5] * this.m_iBlockSize + size;
+        int centerY = this.getHeight() - this.m_swa[4] * this.m_iBlockSize - size;
+        int centerX = this.m_swa[5] * this.m_iBlockSize + size;
         int[] ys = new int[3];
         int[] xs = new int[3];
         if (this.abs(vy) + this.abs(vx) == 2)
@@ -2202,7 +2202,7 @@ internal partial class MainCanvas : Canvas
     /// </summary>
     public int getDiaTime(int ms)
     {
-        return (int)((this.m_la[0] + (long)ms) / 1000L / 60L / 30L % 48L);
+        return (int)((this.m_la[0] + ms) / 1000L / 60L / 30L % 48L);
     }
     
     /// <summary>
@@ -2211,7 +2211,7 @@ internal partial class MainCanvas : Canvas
     /// </summary>
     public int getDirection(int y, int x, int w, int v)
     {
-        int octant = (int)(Math.atan2(x - v, y - w) + 256) / 512;
+        int octant = (Math.atan2(x - v, y - w) + 256) / 512;
         int result;
         if (octant == 8)
         {
@@ -2284,7 +2284,7 @@ internal partial class MainCanvas : Canvas
     /// </summary>
     public int getHour(int ams)
     {
-        return (int)((this.m_la[0] + (long)ams) / 1000L / 60L / 60L);
+        return (int)((this.m_la[0] + ams) / 1000L / 60L / 60L);
     }
     
     public int getHour()
@@ -2383,7 +2383,7 @@ internal partial class MainCanvas : Canvas
         {
             if (x < 128)
             {
-                result = (int)this.m_sbaMapPrm[y * 128 + x];
+                result = this.m_sbaMapPrm[y * 128 + x];
                 return result;
             }
         }
@@ -2398,7 +2398,7 @@ internal partial class MainCanvas : Canvas
         {
             if (x < 128)
             {
-                result = (int)this.m_sbaMapPr2[y * 128 + x];
+                result = this.m_sbaMapPr2[y * 128 + x];
                 return result;
             }
         }
@@ -2413,7 +2413,7 @@ internal partial class MainCanvas : Canvas
         {
             if (x < 128)
             {
-                result = (int)this.m_sbaMapVal[y * 128 + x];
+                result = this.m_sbaMapVal[y * 128 + x];
                 return result;
             }
         }
@@ -2426,7 +2426,7 @@ internal partial class MainCanvas : Canvas
         int i;
         for (i = 0; i < 40; ++i)
         {
-            if ((int)TrainY[i] == y && (int)this.TrainX[i] == x)
+            if (this.TrainY[i] == y && this.TrainX[i] == x)
             {
                 return i;
             }
@@ -2445,7 +2445,7 @@ internal partial class MainCanvas : Canvas
         {
             if (x < 128)
             {
-                result = (int)this.m_sbaMapTyp[y * 128 + x];
+                result = this.m_sbaMapTyp[y * 128 + x];
                 return result;
             }
         }
@@ -2460,9 +2460,9 @@ internal partial class MainCanvas : Canvas
     /// </summary>
     public int getRoadExtends(int a)
     {
-        int mapTyp = (int) this.m_sbaMapTyp[a];
+        int mapTyp = this.m_sbaMapTyp[a];
         int result;
-        int mapPrm = (int) this.m_sbaMapPrm[a];
+        int mapPrm = this.m_sbaMapPrm[a];
         switch (mapTyp)
         {
             case 4:
@@ -2754,9 +2754,9 @@ internal partial class MainCanvas : Canvas
             minSize = screen / 128;
         }
         int newBlockSize;
-        if (screen * 8 / (int) this.m_swa[1] / 20 > minSize)
+        if (screen * 8 / this.m_swa[1] / 20 > minSize)
         {
-            newBlockSize = screen * 8 / (int) this.m_swa[1] / 20;
+            newBlockSize = screen * 8 / this.m_swa[1] / 20;
         }
         else
         {
@@ -2830,7 +2830,7 @@ internal partial class MainCanvas : Canvas
                         this.develop();
                     }
                     int advanced = this.advanceTrain(step, now);
-                    this.m_la[0] = this.m_la[0] + (long)advanced;
+                    this.m_la[0] = this.m_la[0] + advanced;
                     ms -= advanced;
                     if (this.m_la[0] == 323395200000L)
                     {
@@ -2929,11 +2929,11 @@ internal partial class MainCanvas : Canvas
 			}
 			TUWnd.put(this.m_iWndDate);
 			TUWnd.put(this.m_iWndTime);
-			if ((int)this.m_sba[5] != 0)
+			if (this.m_sba[5] != 0)
 			{
 				// m_sba[5] sets the fund window's height in lines; 4 means one line.
-				int lines = (int)this.m_sba[5] & 3;
-				if (4 == (int)this.m_sba[5])
+				int lines = this.m_sba[5] & 3;
+				if (4 == this.m_sba[5])
 				{
 					lines = 1;
 				}
@@ -3071,14 +3071,14 @@ internal partial class MainCanvas : Canvas
 			int col = x;
 			for (;;)
 			{
-				int mapY = row + (int)this.m_swa[8];
-				int mapX = col + (int)this.m_swa[9];
+				int mapY = row + this.m_swa[8];
+				int mapX = col + this.m_swa[9];
 				if (s >= -1)
 				{
 					if (this.isBuyLand(mapY, mapX) != 0)
 					{
 						this.m_tug.m_g.drawRect(col * this.m_iBlockSize, this.getHeight() - (row + 1) * this.m_iBlockSize, this.m_iBlockSize, this.m_iBlockSize);
-						this.m_sqwCost += (long)this.getLandValue(row + (int)this.m_swa[8], col + (int)this.m_swa[9]);
+						this.m_sqwCost += this.getLandValue(row + this.m_swa[8], col + this.m_swa[9]);
 						int mapTyp = this.getMapTyp(mapY, mapX);
 						if (mapTyp == 3)
 						{
@@ -3088,11 +3088,11 @@ internal partial class MainCanvas : Canvas
 						{
 							// A building adds 2^level * (level + 2) * 200, so level 0 adds 400 and
 							// level 1 adds 1200.
-							this.m_sqwCost += (long)(this.pow_2(mapTyp - 7) * ((mapTyp + 2 - 7) * 200));
+							this.m_sqwCost += this.pow_2(mapTyp - 7) * ((mapTyp + 2 - 7) * 200);
 						}
 						if (mapTyp >= 19 && mapTyp <= 30)
 						{
-							this.m_sqwCost += (long)(this.pow_2(mapTyp - 19) * ((mapTyp + 2 - 19) * 200));
+							this.m_sqwCost += this.pow_2(mapTyp - 19) * ((mapTyp + 2 - 19) * 200);
 						}
 						if (s >= 0)
 						{
@@ -3103,7 +3103,7 @@ internal partial class MainCanvas : Canvas
 				else if (this.getMapTyp(mapY, mapX) == 0)
 				{
 					this.m_tug.m_g.drawRect(col * this.m_iBlockSize, this.getHeight() - (row + 1) * this.m_iBlockSize, this.m_iBlockSize, this.m_iBlockSize);
-					this.m_sqwCost += (long)this.getLandValue(row + (int)this.m_swa[8], col + (int)this.m_swa[9]);
+					this.m_sqwCost += this.getLandValue(row + this.m_swa[8], col + this.m_swa[9]);
 					if (s == -3)
 					{
 						this.setMapTyp(mapY, mapX, 1);
@@ -3166,17 +3166,17 @@ internal partial class MainCanvas : Canvas
         int viewHeight;
         if (this.getWidth() < this.getHeight())
         {
-            viewWidth = (int)this.m_swa[1] * 128;
-            viewHeight = (int)this.m_swa[1] * 128 * this.getHeight() / this.getWidth();
+            viewWidth = this.m_swa[1] * 128;
+            viewHeight = this.m_swa[1] * 128 * this.getHeight() / this.getWidth();
         }
         else
         {
-            viewWidth = (int)this.m_swa[1] * 128 * this.getWidth() / this.getHeight();
-            viewHeight = (int)this.m_swa[1] * 128;
+            viewWidth = this.m_swa[1] * 128 * this.getWidth() / this.getHeight();
+            viewHeight = this.m_swa[1] * 128;
         }
         g.setParallelView(viewWidth, viewHeight);
-        Vector3D eye = new Vector3D((float)(this.m_swa[3] - 1000), (float)(this.m_swa[2] - 1000), 900f);
-        Vector3D target = new Vector3D((float)this.m_swa[3], (float)this.m_swa[2], 0f);
+        Vector3D eye = new Vector3D(this.m_swa[3] - 1000, this.m_swa[2] - 1000, 900f);
+        Vector3D target = new Vector3D(this.m_swa[3], this.m_swa[2], 0f);
         Vector3D up = new Vector3D(0f, 0f, 1f);
         this.m_trans.lookAt(eye, target, up);
         g.setTransform(this.m_trans);
@@ -3231,7 +3231,7 @@ internal partial class MainCanvas : Canvas
             if (this.StationY[n] >= 0)
             {
                 Transform transform = new Transform();
-                transform.translate((int) this.StationX[n] * 64 + 32, (int) this.StationY[n] * 64 + 32, 0f);
+                transform.translate(this.StationX[n] * 64 + 32, this.StationY[n] * 64 + 32, 0f);
                 g.renderObject3D(this.m_prPlatform, transform);
             }
         }
@@ -3239,9 +3239,9 @@ internal partial class MainCanvas : Canvas
         {
             if (this.TrainY[train] >= 0)
             {
-                this.setPrimitiveTrainClr((int)this.TrainClr[train]);
+                this.setPrimitiveTrainClr(this.TrainClr[train]);
                 Transform transform = new Transform();
-                transform.translate((int) this.TrainX[train] * 64 + 32, (int) this.TrainY[train] * 64 + 32, 0f);
+                transform.translate(this.TrainX[train] * 64 + 32, this.TrainY[train] * 64 + 32, 0f);
                 // Each vector step turns 45 degrees.
                 transform.rotate(0f, 0f, 1f, -this.TrainV[train] * 45);
                 g.renderObject3D(this.m_prTrain, transform);
@@ -3362,10 +3362,10 @@ internal partial class MainCanvas : Canvas
     
     public void putPlan()
     {
-        int cursorY = (int) this.m_swa[4] * this.m_iBlockSize + this.m_fontM.getHeight();
-        int cursorX = (int) this.m_swa[5] * this.m_iBlockSize;
-        int startRow = this.m_iFY - (int) this.m_swa[8];
-        int startCol = this.m_iFX - (int) this.m_swa[9];
+        int cursorY = this.m_swa[4] * this.m_iBlockSize + this.m_fontM.getHeight();
+        int cursorX = this.m_swa[5] * this.m_iBlockSize;
+        int startRow = this.m_iFY - this.m_swa[8];
+        int startCol = this.m_iFX - this.m_swa[9];
         int startY = startRow * this.m_iBlockSize + this.m_fontM.getHeight();
         int startX = startCol * this.m_iBlockSize;
         this.extendRail(this.getDirection(cursorY, cursorX, startY, startX), 0);
@@ -3536,7 +3536,7 @@ internal partial class MainCanvas : Canvas
     /// </summary>
     public void removeRail()
     {
-        int mapPrm = this.getMapPrm((int) this.m_swa[6], (int) this.m_swa[7]);
+        int mapPrm = this.getMapPrm(this.m_swa[6], this.m_swa[7]);
         if ((mapPrm & 0x1) != 0)
         {
             this.removeRail_main(16, 1, 0);
@@ -3569,7 +3569,7 @@ internal partial class MainCanvas : Canvas
         {
             this.removeRail_main(8, 1, -1);
         }
-        this.setMapTyp((int)this.m_swa[6], (int)this.m_swa[7], 0);
+        this.setMapTyp(this.m_swa[6], this.m_swa[7], 0);
         this.addFund(-100L);
         if (this.countBitByte(mapPrm) == 3)
         {
@@ -3582,8 +3582,8 @@ internal partial class MainCanvas : Canvas
     /// </summary>
     public void removeRail_main(int p, int w, int v)
     {
-        int y = (int) this.m_swa[6] + w;
-        int x = (int) this.m_swa[7] + v;
+        int y = this.m_swa[6] + w;
+        int x = this.m_swa[7] + v;
         this.setMapPrm(y, x, this.getMapPrm(y, x) ^ p);
         if (this.getMapPrm(y, x) == 0)
         {
@@ -3593,8 +3593,8 @@ internal partial class MainCanvas : Canvas
     
     public void removeStation()
     {
-        this.StationY[this.searchStationIndex()] = (sbyte) -1;
-        this.setMapTyp((int)this.m_swa[6], (int)this.m_swa[7], 0);
+        this.StationY[this.searchStationIndex()] = -1;
+        this.setMapTyp(this.m_swa[6], this.m_swa[7], 0);
         this.addFund(-1000L);
     }
 
@@ -3665,7 +3665,7 @@ internal partial class MainCanvas : Canvas
         int slot;
         for (slot = 0; slot < 16; ++slot)
         {
-            int count = (int)this.TrainaPaO[n * 16 + slot] + (int)this.TrainaPaH[n * 16 + slot];
+            int count = this.TrainaPaO[n * 16 + slot] + this.TrainaPaH[n * 16 + slot];
             if (count == 0)
             {
                 break;
@@ -3676,8 +3676,8 @@ internal partial class MainCanvas : Canvas
         {
             int index = n * 16 + slot;
             int station = this.searchStopStation(n);
-            int stationY = (int) this.StationY[station];
-            int stationX = (int) this.StationX[station];
+            int stationY = this.StationY[station];
+            int stationX = this.StationX[station];
             this.TrainaSS[index] = (sbyte)station;
             int office = 0;
             int home = 0;
@@ -3764,7 +3764,7 @@ internal partial class MainCanvas : Canvas
     {
         for (int i = 0; i < 64; ++i)
         {
-            if ((int)PointY[i] == y && (int)this.PointX[i] == x)
+            if (this.PointY[i] == y && this.PointX[i] == x)
             {
                 return i;
             }
@@ -3774,7 +3774,7 @@ internal partial class MainCanvas : Canvas
     
     public int searchPointIndex()
     {
-        return this.searchPointIndex((int) (this.m_swa[4] + this.m_swa[8]), (int) (this.m_swa[5] + this.m_swa[9]));
+        return this.searchPointIndex(this.m_swa[4] + this.m_swa[8], this.m_swa[5] + this.m_swa[9]);
     }
     
     public int searchStationIndex(int y, int x)
@@ -3782,7 +3782,7 @@ internal partial class MainCanvas : Canvas
         int i;
         for (i = 0; i < 80; ++i)
         {
-            if (StationY[i] == y && (int)this.StationX[i] == x)
+            if (this.StationY[i] == y && this.StationX[i] == x)
             {
                 return i;
             }
@@ -3792,7 +3792,7 @@ internal partial class MainCanvas : Canvas
     
     public int searchStationIndex()
     {
-        return this.searchStationIndex((int) (this.m_swa[4] + this.m_swa[8]), (int) (this.m_swa[5] + this.m_swa[9]));
+        return this.searchStationIndex(this.m_swa[4] + this.m_swa[8], this.m_swa[5] + this.m_swa[9]);
     }
     
     /// <summary>
@@ -3857,9 +3857,9 @@ internal partial class MainCanvas : Canvas
     /// </summary>
     public int searchStopStation(int n)
     {
-        int side = ((int) this.TrainV[n] + 2) & 7;
-        int y = (int) this.TrainY[n] + this.getVY(side);
-        int x = (int) this.TrainX[n] + this.getVX(side);
+        int side = (this.TrainV[n] + 2) & 7;
+        int y = this.TrainY[n] + this.getVY(side);
+        int x = this.TrainX[n] + this.getVX(side);
         int station = this.searchStationIndex(y, x);
         int result;
         if (station != -1)
@@ -3868,9 +3868,9 @@ internal partial class MainCanvas : Canvas
         }
         else
         {
-            side = ((int) this.TrainV[n] + 6) & 7;
-            y = (int) this.TrainY[n] + this.getVY(side);
-            x = (int) this.TrainX[n] + this.getVX(side);
+            side = (this.TrainV[n] + 6) & 7;
+            y = this.TrainY[n] + this.getVY(side);
+            x = this.TrainX[n] + this.getVX(side);
             station = this.searchStationIndex(y, x);
             if (station != -1)
             {
@@ -3969,7 +3969,7 @@ internal partial class MainCanvas : Canvas
     
     public void addMapVal(int yx, int a)
     {
-        this.setMapVal(yx, (int) this.m_sbaMapVal[yx] + a);
+        this.setMapVal(yx, this.m_sbaMapVal[yx] + a);
     }
     
     /// <summary>
@@ -3987,8 +3987,8 @@ internal partial class MainCanvas : Canvas
             case 4:
             case 6:
             {
-                this.m_la[3] -= (long)this.getLandValue(y, x);
-                this.m_la[3] += (long)this.getLandValue(p);
+                this.m_la[3] -= this.getLandValue(y, x);
+                this.m_la[3] += this.getLandValue(p);
                 break;
             }
         }
@@ -4027,7 +4027,7 @@ internal partial class MainCanvas : Canvas
             {
                 break;
             }
-            this.m_swa[8] += (short)1;
+            this.m_swa[8] += 1;
         }
         for (;;)
         {
@@ -4036,7 +4036,7 @@ internal partial class MainCanvas : Canvas
             {
                 break;
             }
-            this.m_swa[9] += (short)1;
+            this.m_swa[9] += 1;
         }
         for (;;)
         {
@@ -4045,7 +4045,7 @@ internal partial class MainCanvas : Canvas
             {
                 break;
             }
-            this.m_swa[8] -= (short) 1;
+            this.m_swa[8] -= 1;
         }
         for (;;)
         {
@@ -4054,7 +4054,7 @@ internal partial class MainCanvas : Canvas
             {
                 break;
             }
-            this.m_swa[9] -= (short) 1;
+            this.m_swa[9] -= 1;
         }
     }
     
