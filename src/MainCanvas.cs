@@ -865,7 +865,7 @@ internal partial class MainCanvas : Canvas
     /// </summary>
     public int advanceTrain_nextCount()
     {
-        int nextCount = 2147483647;
+        int nextCount = int.MaxValue;
         int j;
         for (j = 0; j < 40; ++j)
         {
@@ -992,21 +992,21 @@ internal partial class MainCanvas : Canvas
         else
         {
             int straight = 0;
-            if ((combined & 0x11) == 17)
+            if ((combined & 0x11) == 0x11)
             {
-                straight = 17;
+                straight = 0x11;
             }
-            if ((combined & 0x22) == 34)
+            if ((combined & 0x22) == 0x22)
             {
-                straight = 34;
+                straight = 0x22;
             }
-            if ((combined & 0x44) == 68)
+            if ((combined & 0x44) == 0x44)
             {
-                straight = 68;
+                straight = 0x44;
             }
-            if ((combined & 0x88) == 136)
+            if ((combined & 0x88) == 0x88)
             {
-                straight = 136;
+                straight = 0x88;
             }
             if (straight == 0)
             {
@@ -2122,7 +2122,7 @@ internal partial class MainCanvas : Canvas
         int result;
         if (mapTyp == -1)
         {
-            result = 2147483647;
+            result = int.MaxValue;
         }
         else
         {
@@ -2133,7 +2133,7 @@ internal partial class MainCanvas : Canvas
                 case 6:
                 case 0:
                 {
-                    result = 2147483647;
+                    result = int.MaxValue;
                     break;
                 }
                 default:
@@ -3197,7 +3197,7 @@ internal partial class MainCanvas : Canvas
             sun.setColor(16777215);
             // Intensity is 0.82 minus 9 h / daylight / 11: 0.73 at noon, and about 0.41 with 2
             // hours of daylight left.
-            sun.setIntensity((float)(0.81999999284744263 - 32400000.0 / (float)daylight / 11.0));
+            sun.setIntensity((float)(0.82f - 32400000.0 / (float)daylight / 11.0));
             sun.setVector(new Vector3D((float)(-(float)timeOfDay / 1000.0 / 60.0 / 60.0), 2f, -3f));
             g.addLight(sun, null);
         }
