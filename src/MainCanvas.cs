@@ -866,8 +866,7 @@ internal partial class MainCanvas : Canvas
     public int advanceTrain_nextCount()
     {
         int nextCount = int.MaxValue;
-        int j;
-        for (j = 0; j < 40; ++j)
+        for (int j = 0; j < 40; ++j)
         {
             if (this.TrainY[j] >= 0)
             {
@@ -2423,8 +2422,7 @@ internal partial class MainCanvas : Canvas
     
     public int getMapTrain(int y, int x)
     {
-        int i;
-        for (i = 0; i < 40; ++i)
+        for (int i = 0; i < 40; ++i)
         {
             if (this.TrainY[i] == y && this.TrainX[i] == x)
             {
@@ -2753,16 +2751,14 @@ internal partial class MainCanvas : Canvas
         {
             minSize = screen / 128;
         }
-        int newBlockSize;
         if (screen * 8 / this.m_swa[1] / 20 > minSize)
         {
-            newBlockSize = screen * 8 / this.m_swa[1] / 20;
+            this.m_iBlockSize = screen * 8 / this.m_swa[1] / 20;
         }
         else
         {
-            newBlockSize = minSize;
+            this.m_iBlockSize = minSize;
         }
-        this.m_iBlockSize = newBlockSize;
         while (this.getHeight() < (((this.m_swa[4] + 1) * this.m_iBlockSize + this.m_fontM.getHeight())))
         {
             this.m_swa[4] -= 1;
@@ -2810,16 +2806,15 @@ internal partial class MainCanvas : Canvas
             {
                 do
                 {
-                    int slice;
+                    int step;
                     if (ms < 3600000)
                     {
-                        slice = ms;
+                        step = ms;
                     }
                     else
                     {
-                        slice = 3600000;
+                        step = 3600000;
                     }
-                    int step = slice;
                     long hour = this.getHour(step);
                     if (this.getHour() != hour)
                     {
@@ -2880,17 +2875,17 @@ internal partial class MainCanvas : Canvas
 		TUW_Text.m_tug = this.m_tug;
 		TUWnd.m_tug = TUW_Text.m_tug;
 		this.m_tug.setFont(this.getDJFont());
-		switch (this.m_iState - 2)
+		switch (this.m_iState)
 		{
-		case 0:
+		case 2:
 			TUWnd.put(this.m_iWndTitleBG);
 			TUWnd.put(this.m_iWndTitleMenu);
 			break;
-		case 1:
+		case 3:
 			TUWnd.put(this.m_iWndTitleBG);
 			TUWnd.put(this.m_iWndTitleSonotaA);
 			break;
-		case 2:
+		case 4:
 			TUWnd.put(this.m_iWndTitleBG);
 			TUWnd.setString(this.m_iWndTitleLogin, 4, new J_String(this.LoginID));
 			this.toAsterString(ref a, this.LoginPass);
@@ -2903,24 +2898,24 @@ internal partial class MainCanvas : Canvas
 				TUWnd.put(this.m_iWndMsg);
 			}
 			break;
-		case 3:
+		case 5:
 			TUWnd.put(this.m_iWndTitleBG);
 			TUWnd.put(this.m_iWndTitleLogin);
 			TUWnd.put(this.m_iWndMsg);
 			break;
-		case 4:
+		case 6:
 			TUWnd.put(this.m_iWndTitleBG);
 			TUWnd.put(this.m_iWndTitleSonotaB);
 			break;
-		case 5:
-		case 6:
+		case 7:
+		case 8:
 			TUWnd.put(this.m_iWndMsg);
 			break;
-		case 7:
+		case 9:
 			this.m_tug.setColor(0);
 			g.fillRect(0, 0, this.getWidth(), this.getHeight());
 			break;
-		case 8:
+		case 10:
 			// The map is skipped only when a command or timetable window is open and a repaint was
 			// requested.
 			if ((this.m_bCmd == 0 && this.m_bPointDia == 0 && this.m_bStationDia == 0) || this.m_bRepaint == 0)
@@ -3024,7 +3019,7 @@ internal partial class MainCanvas : Canvas
 				TUWnd.put(this.m_iWndYesNo);
 			}
 			break;
-		case 9:
+		case 11:
 			this.putMap(g);
 			TUWnd.put(this.m_iWndDate);
 			TUWnd.put(this.m_iWndTime);
@@ -3035,17 +3030,17 @@ internal partial class MainCanvas : Canvas
 				TUWnd.put(this.m_iWndYesNo);
 			}
 			break;
-		case 10:
+		case 12:
 			TUWnd.put(this.m_iWndEntryMain);
 			TUWnd.put(this.m_iWndEntryCmd);
 			break;
-		case 11:
+		case 13:
 			this.putMap(g);
 			TUWnd.put(this.m_iWndDate);
 			TUWnd.put(this.m_iWndTime);
 			TUWnd.put(this.m_iWndRank);
 			break;
-		case 12:
+		case 14:
 			TUWnd.put(this.m_iWndRankResultMain);
 			TUWnd.put(this.m_iWndRankResultCmd);
 			break;
@@ -3779,8 +3774,7 @@ internal partial class MainCanvas : Canvas
     
     public int searchStationIndex(int y, int x)
     {
-        int i;
-        for (i = 0; i < 80; ++i)
+        for (int i = 0; i < 80; ++i)
         {
             if (this.StationY[i] == y && this.StationX[i] == x)
             {
