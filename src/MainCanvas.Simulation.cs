@@ -197,16 +197,17 @@ internal partial class MainCanvas
         return (int)((long)amount * sms / 120000L);
     }
 
+    public static readonly int[] m_iaMapColor = { 2117824, 13152368, 11046944, 6336576, 2125856, 6336576, 9474192, 16777215 };
+
     /// <summary>
     /// One colour for 2D and 3D: -1 sea, 0 owned land, 1 vacant lot, 2 grass, 3 forest, 4 grass
     /// under rail, 5 road, 6 station, 7-18 houses and 19-30 offices, darker by level.
     /// </summary>
     public int getMapColor(int t)
     {
-        int[] colors = { 2117824, 13152368, 11046944, 6336576, 2125856, 6336576, 9474192, 16777215 };
         if (t < 7)
         {
-            return colors[t + 1];
+            return MainCanvas.m_iaMapColor[t + 1];
         }
         if (t < 19)
         {
